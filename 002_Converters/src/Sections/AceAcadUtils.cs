@@ -1,0 +1,6 @@
+namespace AceMgdUtils
+{
+	public class General
+	{
+	}
+}
