@@ -89,6 +89,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
 
                 #region Command Still Running
                 case TaskDialogType.CommandAlreadyRunning:
+                case TaskDialogType.DwgBlktoastCommandInProgress:
                     {
                         xamlfile = "CatalogBrowser.CommandStillRunning";
                         datacontext.Add(TaskDialogTitle, SharedStringResource.taskDlgCommandStillRunningTitle);
@@ -100,6 +101,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
 
                 #region Invalid Entry: Database Access Error Catalog.db
                 case TaskDialogType.InvalidEntry_CatalogDBAccessError:
+                case TaskDialogType.ERROR:
                     {
                         xamlfile = "CatalogBrowser.BlankCloseDialog";
 
@@ -213,6 +215,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
                 #endregion
 
                 case TaskDialogType.UnsupportedCommand:
+                case TaskDialogType.DwgBlktoastTooEarlyToFinish:
                     {
                         xamlfile = "CatalogBrowser.UnsupportedCommand";
                     }
@@ -242,5 +245,15 @@ namespace Autodesk.Electrical.AceCatalogBrowser
             return td.Show(documentWindowHandle);
         }
         #endregion
+    }
+
+    internal class FileDialogAceHost : FileDialogHost
+    {
+    }
+
+    internal class AssociateSymbolAceHost : AssociateSymbolHost
+    {
+        /// <summary>The catalog row of the symbol insertion in progress.</summary>
+        public static RowInfo ActiveCommandCatalogInfo { get; set; }
     }
 }
