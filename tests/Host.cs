@@ -76,9 +76,11 @@ static class Host
     public static string Click(string button, int row = 0, string input = "") => Output(() =>
     {
         Select(row);
-        Browser.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == button).PerformClick();
+        Press(button);
         Application.DoEvents();
     }, input);
+
+    public static void Press(string button) => Browser.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == button).PerformClick();
 
     public static void Select(int row) => Grid.CurrentCell = Grid.Rows[row].Cells[0];
 
