@@ -9,8 +9,7 @@ public class BuildTests
     [Fact]
     public void InitializeRegistersTheHostServicesAndTerminateReleasesThem()
     {
-        var plugin = new ExtApp();
-        plugin.Initialize();
+        ExtApp plugin = Host.Plugin; // Initialize ran when the host loaded it
         Assert.IsType<TaskDialogAceHost>(TaskDialogHost.Instance);
         Assert.IsType<FileDialogAceHost>(FileDialogHost.Instance);
         Assert.IsType<AssociateSymbolAceHost>(AssociateSymbolHost.Instance);
@@ -18,7 +17,10 @@ public class BuildTests
         Assert.Null(TaskDialogHost.Instance);
         Assert.Null(FileDialogHost.Instance);
         Assert.Null(AssociateSymbolHost.Instance);
-        plugin.Initialize();
+        // load the services again for the other tests; a second Initialize would watch system variables twice
+        new TaskDialogAceHost();
+        new FileDialogAceHost();
+        new AssociateSymbolAceHost();
     }
 
     [Fact]
