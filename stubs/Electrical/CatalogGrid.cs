@@ -159,6 +159,7 @@ namespace Autodesk.Electrical.SharedControl
         {
             BindingContext = new BindingContext();
             ReadOnly = true;
+            AllowUserToAddRows = false;
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             MultiSelect = false;
         }
