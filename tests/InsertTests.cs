@@ -59,9 +59,6 @@ public class InsertTests
         Assert.DoesNotContain("UnsupportedCommand", Host.Click("Insert"));
     }
 
-    [CommandMethod("Tests", "TESTINSERT", "TESTINSERT", CommandFlags.Modal)]
-    public void InsertWhileACommandRuns() => Host.Press("Insert");
-
     [Fact]
     public void ACommandSymbolSendsTheLegacyInsertion()
     {
@@ -102,4 +99,10 @@ public class InsertTests
         Host.Type("AECATALOGBROWSEICONMENU", "HPB22\n");
         Assert.Equal("VPB22", Host.Grid.Rows[1].Cells["SYMBOL2D"].Value);
     }
+}
+
+public class TestCommands
+{
+    [CommandMethod("Tests", "TESTINSERT", "TESTINSERT", CommandFlags.Modal)]
+    public void InsertWhileACommandRuns() => Host.Press("Insert");
 }

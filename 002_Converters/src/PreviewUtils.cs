@@ -48,10 +48,12 @@ namespace AceMgdUtils
                 {
                     return null;
                 }
-                MemoryStream stream = new MemoryStream();
-                preview.Save(stream, ImageFormat.Png);
-                stream.Position = 0;
-                return BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    preview.Save(stream, ImageFormat.Png);
+                    stream.Position = 0;
+                    return BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                }
             }
         }
 
