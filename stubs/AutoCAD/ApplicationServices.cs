@@ -61,13 +61,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         private readonly Queue<string> _pending = new Queue<string>();
         private bool _running;
 
-        internal Document(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-
         public event CommandEventHandler CommandEnded;
 
         /// <summary>Queues the text as typed input: it runs when the current command ends, or when the host is idle.</summary>
@@ -159,7 +152,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Opens a new drawing and makes it the active one.</summary>
         public Document Add(string templateFileName)
         {
-            var document = new Document(templateFileName);
+            var document = new Document();
             _documents.Add(document);
             Activate(document);
             return document;

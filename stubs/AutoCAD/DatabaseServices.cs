@@ -109,7 +109,6 @@ namespace Autodesk.AutoCAD.EditorInput
 {
     public enum PromptStatus
     {
-        Error = -5001,
         OK = 5100
     }
 }

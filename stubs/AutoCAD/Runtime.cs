@@ -22,14 +22,10 @@ namespace Autodesk.AutoCAD.Runtime
     {
         public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags)
         {
-            GroupName = groupName;
             GlobalName = globalName;
-            Flags = flags;
         }
 
-        public string GroupName { get; }
         public string GlobalName { get; }
-        public CommandFlags Flags { get; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -45,9 +41,7 @@ namespace Autodesk.AutoCAD.Runtime
 
     public enum ErrorStatus
     {
-        OK = 0,
-        InvalidInput = 5,
-        NotApplicable = 3
+        InvalidInput = 5
     }
 
     public class Exception : System.Exception

@@ -126,7 +126,7 @@ namespace Autodesk.Electrical.SharedControl
     public class CatalogGridEnv
     {
         public enum MiscCatMode { All = 0, Misc = 1, Catalog = 2 }
-        public enum FileSearchMode { PUBLIC_PREFERRED, PUBLIC_ONLY }
+        public enum FileSearchMode { PUBLIC_PREFERRED }
 
         public string PrimaryDbFullPath { get; set; }
         public string SecondaryDbFullPath { get; set; }
