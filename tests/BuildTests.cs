@@ -1,4 +1,3 @@
-using System.Data;
 using System.Linq;
 using Autodesk.Electrical.AceCatalogBrowser;
 using Autodesk.Electrical.SharedControl;

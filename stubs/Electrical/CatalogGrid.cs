@@ -343,8 +343,6 @@ namespace Autodesk.Electrical.SharedControl.WrapperNonBrowser
                 OnBrowseInsertSymbol(null, row);
                 return;
             }
-            string dwg = symbol.IsCommand ? null : Model.CatalogEnvironment.LibraryFullPaths?.Select(p => Path.Combine(p, symbol.BlockName + ".dwg")).FirstOrDefault(File.Exists);
-            symbol.ImagePath = dwg;
             OnInsertSymbol(symbol, row);
         }
 
