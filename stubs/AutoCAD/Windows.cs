@@ -110,7 +110,12 @@ namespace Autodesk.AutoCAD.Windows
 
         public IntPtr Handle => _control.Handle;
 
-        internal void Post(Action action) => _control.BeginInvoke(action);
+        internal void Post(Action action)
+        {
+            // the window gets its handle before anything is posted to it
+            _ = _control.Handle;
+            _control.BeginInvoke(action);
+        }
     }
 }
 
