@@ -115,5 +115,20 @@ static class Host
         return acedGetSym(name, out value) == 5100 && value != IntPtr.Zero ? ResultBuffer.Create(value, false).ToString() : null;
     }
 
+    /// <summary>Runs the action while the lisp function answers as given.</summary>
+    public static void Answering(string function, Func<ResultBuffer, ResultBuffer> answer, Action action)
+    {
+        var old = Acad.LispFunctions[function];
+        Acad.LispFunctions[function] = answer;
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Acad.LispFunctions[function] = old;
+        }
+    }
+
     public static void SetLisp(string name, params TypedValue[] values) => acedPutSym(name, new ResultBuffer(values).UnmanagedObject);
 }

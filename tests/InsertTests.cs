@@ -41,6 +41,8 @@ public class InsertTests
             "(5016,)" + Text("PB-1 part", "HPB11", "S", "N", "PB-1", "MFG", "ASM", "TV") + Nil + "(5017,)" +
             "(5016,)" + Text("PB-1", "MFG", "ASM") + "(5016,)" + Text("1", "2") + "(5017,)" + Text("TV", "", "http://example.invalid/PB-1") +
             "(5017,)(5005,1)(5017,))", Host.Lisp("GBL_inscat_main_wrapper_params"));
+        // a pin lookup that answers nothing: the insertion goes on without pins
+        Host.Answering("wd_pins_luk4_pinlist", args => null, () => Assert.Contains("Command: wd_inscat_main_wrapper", Host.Click("Insert", 0)));
     }
 
     [Fact]

@@ -50,6 +50,8 @@ public class PaletteTests
         Assert.True(Env.MiscCatChanged);
         Assert.Equal("/alt.xml", Env.SecondaryDbFullPath);
         Assert.Equal(new[] { "/lib/c" }, Env.LibraryFullPaths);
+        string value = null;
+        Host.Answering("ace_getactiveproject", args => null, () => Assert.False(AceMgdUtils.ProjectUtil.GetProjectSetting(1, ref value)));
 
         Host.Reset();
         Assert.Contains("AssociateSymbolHost: active project settings applied", Host.Output(PaletteHost.ApplyActiveProjectSettings));

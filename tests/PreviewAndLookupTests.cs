@@ -70,6 +70,7 @@ public class PreviewAndLookupTests
         }
         File.WriteAllText(Path.Combine(Host.Dir, "plain.dwg"), "AC1032 with no preview section");
         Assert.False(PreviewUtils.SavePreviewImage(Path.Combine(Host.Dir, "plain.dwg"), Path.Combine(Host.Dir, "none.png"), new Size(44, 44), ImageFormatType.kPNG, Color.White));
+
     }
 
     [Fact]
@@ -99,6 +100,7 @@ public class PreviewAndLookupTests
         Host.Project("+[1]" + Host.Dir);
         Acad.CatalogFile = Host.Catalog("lookup.xml", Host.Row("PB", "PB-1", ""), Host.Row("CR", "CR-1", ""), Host.Row("CR", "CR-2", "", "ASM"));
         Assert.Equal(Acad.CatalogFile, LispUtil.getCatalogFile());
+        Host.Answering("wd_get_cat_lukup_fnam", args => null, () => Assert.Equal("", LispUtil.getCatalogFile()));
 
         var data = new CatLkupData();
         LispUtil.processCatLookupInput(new ResultBuffer(new TypedValue(5005, "CR"), new TypedValue(5005, "MFG"), new TypedValue(5019), new TypedValue(5005, "ASM")), data);

@@ -539,7 +539,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
             rb.Add(new TypedValue((int)AcLisType.LT_STRING, mfg ?? ""));
             rb.Add(new TypedValue((int)AcLisType.LT_STRING, catalogNum ?? ""));
             rb.Add(new TypedValue((int)AcLisType.LT_STRING, assemblyCode ?? ""));
-            string pinlist = Autodesk.AutoCAD.ApplicationServices.Core.Application.Invoke(rb).ToString();
+            string pinlist = Autodesk.AutoCAD.ApplicationServices.Core.Application.Invoke(rb)?.ToString();
 
             if (!string.IsNullOrEmpty(pinlist))
             {

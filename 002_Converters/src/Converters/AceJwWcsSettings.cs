@@ -129,11 +129,12 @@ namespace AceMgdUtils
                 for (int j = 0; j < wColumnCount; j++)
                 {
                     sb.Append(columnNames[j].ToString());
-                    sb.Append("=");
+                    bool isNull = dr[j, System.Data.DataRowVersion.Original] is DBNull;
+                    sb.Append(isNull ? " IS NULL" : "=");
                     string strData = columnValues[j].ToString();
                     ColumnInfor tempColumInfor = new ColumnInfor();
                     GetColumnInfo(tableName, columnNames[j], ref tempColumInfor);
-                    if (tempColumInfor.strType == "S")
+                    if (tempColumInfor.strType == "S" && !isNull)
                     {
                         string strSymbol = "'";
                         strData = "'" + strData.Replace("'", "''") + strSymbol;

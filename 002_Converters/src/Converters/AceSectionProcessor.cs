@@ -16,7 +16,7 @@ namespace AceMgdUtils
         public static bool GetProjectSetting(int index, ref string value)
         {
             ResultBuffer rb = new ResultBuffer(new TypedValue((int)LispDataType.Text, "ace_getactiveproject"));
-            TypedValue[] project = Autodesk.AutoCAD.ApplicationServices.Core.Application.Invoke(rb).AsArray();
+            TypedValue[] project = Autodesk.AutoCAD.ApplicationServices.Core.Application.Invoke(rb)?.AsArray() ?? new TypedValue[0];
             string wdpFile = project.Length > 0 ? project[0].Value as string : null;
             if (string.IsNullOrEmpty(wdpFile) || !System.IO.File.Exists(wdpFile))
             {

@@ -11,7 +11,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
         public static string getCatalogFile()
         {
             ResultBuffer rb = new ResultBuffer(new TypedValue((int)AcLisType.LT_STRING, "wd_get_cat_lukup_fnam"));
-            TypedValue[] rtn = Autodesk.AutoCAD.ApplicationServices.Core.Application.Invoke(rb).AsArray();
+            TypedValue[] rtn = Autodesk.AutoCAD.ApplicationServices.Core.Application.Invoke(rb)?.AsArray() ?? new TypedValue[0];
             return rtn.Length > 0 && rtn[0].TypeCode == (int)AcLisType.LT_STRING ? (string)rtn[0].Value : "";
         }
 
