@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using AceMgdUtils;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Electrical.AceCatalogBrowser;
@@ -71,6 +73,15 @@ public class PreviewAndLookupTests
         File.WriteAllText(Path.Combine(Host.Dir, "plain.dwg"), "AC1032 with no preview section");
         Assert.False(PreviewUtils.SavePreviewImage(Path.Combine(Host.Dir, "plain.dwg"), Path.Combine(Host.Dir, "none.png"), new Size(44, 44), ImageFormatType.kPNG, Color.White));
 
+        // the icon's write check: a temp file left by an earlier check means no write access, not an I/O error
+        string folder = Path.Combine(Host.Dir, "icons");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(folder + "\\temp.tmp", "");
+        var check = typeof(CatalogControl).GetMethod("hasWriteAccessToFolder", BindingFlags.NonPublic | BindingFlags.Instance);
+        object control = FormatterServices.GetUninitializedObject(typeof(CatalogControl));
+        Assert.False((bool)check.Invoke(control, new object[] { Path.Combine(folder, "a.dwg") }));
+        File.Delete(folder + "\\temp.tmp");
+        Assert.True((bool)check.Invoke(control, new object[] { Path.Combine(folder, "a.dwg") }));
     }
 
     [Fact]

@@ -382,6 +382,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
                 Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(tmp);
                 BitmapImage src = new BitmapImage();
                 src.BeginInit();
+                src.CacheOption = BitmapCacheOption.OnLoad;
                 src.StreamSource = stream;
                 src.EndInit();
                 stream.Close();
@@ -444,6 +445,9 @@ namespace Autodesk.Electrical.AceCatalogBrowser
                 {
                 }
                 catch (UnauthorizedAccessException)
+                {
+                }
+                catch (IOException)
                 {
                 }
             }
