@@ -533,8 +533,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
         {
             char[] charsToTrim = { '(', ')' };
 
-            int lpinkw = (int)AcLisType.LT_STRING;
-            string lispPinKeyWord = lpinkw.ToString() + ',';
+            string lispPinKeyWord = ((int)AcLisType.LT_STRING).ToString() + ',';
             Collection<string> result = new Collection<string>();;
 
             // get pin list from actual runtime info

@@ -17,9 +17,8 @@ namespace Autodesk.Electrical.AceCatalogBrowser
             {
                 bTilemode = 1 == int.Parse(Application.GetSystemVariable("TILEMODE").ToString());
             }
-            catch(Autodesk.AutoCAD.Runtime.Exception e)
+            catch(Autodesk.AutoCAD.Runtime.Exception)
             {
-                ErrorStatus es = (ErrorStatus)e.ErrorStatus;
             }
 
             // prepare for early host-service dependency

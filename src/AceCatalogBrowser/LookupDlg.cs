@@ -170,7 +170,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
                 }
 
                 bool? showDialog = Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(dlg);
-                if (showDialog != null && showDialog.HasValue && (showDialog.HasValue && showDialog.GetValueOrDefault()))
+                if (showDialog == true)
                 {
                     RowInfo rowInfo = dlg.GetSelectedCatalogItem();
                     string sSelItemStorage = CatalogGridViewModel.GetInstance(true).CatalogStore.FileName;

@@ -182,7 +182,7 @@ namespace Autodesk.Electrical.AceCatalogBrowser
                 {
                     if (FirstRunESW != null)
                     {
-                        FirstRunESW((object)m_host, new EventArgs());
+                        FirstRunESW(m_host, new EventArgs());
                     }
                     bPaletteInitServer = true;
                 }

@@ -25,18 +25,12 @@ namespace AceMgdUtils
 
         public unsafe bool IsConnected()
         {
-            {
-                var _result = m_DBClass != null && m_DBClass->IsOpen() != 0;
-                return _result;
-            }
+            return m_DBClass != null && m_DBClass->IsOpen() != 0;
         }
 
         public unsafe bool CloseDB()
         {
-            {
-                var _result = m_DBClass->CloseDB() != 0;
-                return _result;
-            }
+            return m_DBClass->CloseDB() != 0;
         }
 
         public bool Add(string tableName, System.Data.DataSet dataSet)
@@ -136,8 +130,7 @@ namespace AceMgdUtils
                     GetColumnInfo(tableName, columnNames[j], ref tempColumInfor);
                     if (tempColumInfor.strType == "S" && !isNull)
                     {
-                        string strSymbol = "'";
-                        strData = "'" + strData.Replace("'", "''") + strSymbol;
+                        strData = "'" + strData.Replace("'", "''") + "'";
                     }
                     sb.Append(strData);
                     if (j != wColumnCount - 1)
